@@ -698,20 +698,20 @@ namespace ZenreRio
     }
 
     /// <summary>
-    /// Explicit offsets put the width at byte 4, so this layout expects a 4-byte data pointer as in
-    /// a 32-bit process loading zenrerio_sdk32.dll. Width, pitch and height then sit at 4, 8 and 12,
-    /// and the native side reads 16 bytes in total.
+    /// Sequential layout gives the data pointer its own size, as the native struct does: in a
+    /// 32-bit process loading zenrerio_sdk32.dll width, pitch and height sit at 4, 8 and 12, and in
+    /// a 64-bit process at 8, 12 and 16.
     /// </summary>
-    [StructLayout(LayoutKind.Explicit)]
+    [StructLayout(LayoutKind.Sequential)]
     public struct fastChannelDescription_t
     {
-        [FieldOffset(0), MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.U1)]
+        [MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.U1)]
         public Byte[] data;
-        [FieldOffset(4), MarshalAs(UnmanagedType.U4)]
+        [MarshalAs(UnmanagedType.U4)]
         public UInt32 width;
-        [FieldOffset(8), MarshalAs(UnmanagedType.U4)]
+        [MarshalAs(UnmanagedType.U4)]
         public UInt32 pitch;
-        [FieldOffset(12), MarshalAs(UnmanagedType.U4)]
+        [MarshalAs(UnmanagedType.U4)]
         public UInt32 height;
     }
 
