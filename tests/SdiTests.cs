@@ -6,9 +6,8 @@ namespace ZenreRio.Tests
 {
     public class SdiTests
     {
-        // Pure red in studio range: Y, Cb, Cr.
-        static readonly byte[] Red601 = { 81, 90, 240 };
-        static readonly byte[] Red709 = { 63, 102, 240 };
+        // Pure red in studio range is Y 81, Cb 90, Cr 240 in BT.601 and Y 63, Cb 102, Cr 240 in BT.709.
+        static readonly byte[] RedRgb = { 255, 0, 0 };
 
         static byte[] Repeat(byte[] pixel, int count)
         {
@@ -33,8 +32,6 @@ namespace ZenreRio.Tests
         {
             return new fastChannelDescription_t { data = data, width = width, pitch = pitch, height = height };
         }
-
-        static readonly byte[] RedRgb = { 255, 0, 0 };
 
         [Fact]
         public void SDIImportFromHost_brings_in_a_packed_422_frame()
@@ -105,7 +102,7 @@ namespace ZenreRio.Tests
                 Assert.True(Pinned(sdi, p => export.Copy(p, out width, out height)));
 
                 Assert.Equal(fastSurfaceFormat_t.FAST_RGB8, format);
-                Assert.Equal(new byte[] { Red601[1], Red601[0], Red601[2], Red601[0] }, sdi);
+                Assert.Equal(new byte[] { 90, 81, 240, 81 }, sdi);
                 Assert.Equal(new uint[] { 2, 1 }, new[] { width, height });
             }
         }
@@ -122,7 +119,7 @@ namespace ZenreRio.Tests
                 Assert.True(export.Copy(ref y, ref u, ref v));
 
                 Assert.Equal(new byte[] { 63, 63, 0, 63, 63, 0 }, y.data);
-                Assert.Equal(new[] { Red709[1], Red709[2] }, new[] { u.data[0], v.data[0] });
+                Assert.Equal(new byte[] { 102, 240 }, new[] { u.data[0], v.data[0] });
             }
         }
 
