@@ -92,10 +92,6 @@ static int memory_size(Handle *h, unsigned *size)
 
 static int import_create(Handle **handle, int fmt, unsigned maxW, unsigned maxH, Surface **dst)
 {
-    *handle = NULL;
-    *dst = NULL;
-    if (!bpp(fmt))
-        return FAST_UNSUPPORTED_FORMAT;
     return create_out(handle, NULL, 0, fmt, maxW, maxH, dst);
 }
 
@@ -313,10 +309,6 @@ static void rgb_to_sdi(Handle *h, Surface *s, Plane pl[3])
 
 static int sdi_import_create(Handle **handle, int sdi, unsigned maxW, unsigned maxH, Surface **dst)
 {
-    *handle = NULL;
-    *dst = NULL;
-    if (sdi < 0 || sdi > 5)
-        return FAST_INVALID_VALUE;
     return create_out(handle, NULL, sdi, FAST_RGB8, maxW, maxH, dst);
 }
 
@@ -352,8 +344,6 @@ static int sdi_export_create(Handle **handle, int sdi, int *fmt, unsigned maxW, 
     if (!s)
         return FAST_INVALID_HANDLE;
     *fmt = s->fmt;
-    if (sdi < 0 || sdi > 5)
-        return FAST_INVALID_VALUE;
     if (s->fmt != FAST_RGB8)
         return FAST_UNSUPPORTED_FORMAT;
     *handle = handle_new(src, sdi, maxW, maxH);
