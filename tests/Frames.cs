@@ -29,12 +29,12 @@ namespace ZenreRio.Tests
             return import;
         }
 
-        public static byte[] ToHost(fastDeviceSurfaceBufferHandle_t buffer, uint width, uint height, uint bytesPerPixel, fastConvertType_t convert = fastConvertType_t.FAST_CONVERT_NONE)
+        public static byte[] ToHost(fastDeviceSurfaceBufferHandle_t buffer, uint width, uint height, uint bytesPerPixel)
         {
             using (var export = new fastExportToHostHandle_t(out _, buffer))
             {
                 var frame = new byte[width * height * bytesPerPixel];
-                var parameters = new fastExportParameters_t { convert = convert };
+                var parameters = new fastExportParameters_t { convert = fastConvertType_t.FAST_CONVERT_NONE };
                 Assert.True(Pinned(frame, p => export.Copy(p, width, width * bytesPerPixel, height, parameters)));
                 return frame;
             }
