@@ -219,7 +219,7 @@ namespace ZenreRio
         public bool Copy(IntPtr h_dst, uint width, uint pitch, uint height, fastExportParameters_t parameters)
         {
             var returnedStatus = fastExportToHostCopy(Ptr, h_dst, width, pitch, height, parameters);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
@@ -279,7 +279,7 @@ namespace ZenreRio
         public bool Copy(IntPtr d_src, uint width, uint pitch, uint height)
         {
             var returnedStatus = fastImportFromDeviceCopy(Ptr, d_src, width, pitch, height);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
@@ -329,7 +329,7 @@ namespace ZenreRio
         public bool Copy(IntPtr h_dst, uint width, uint pitch, uint height, fastExportParameters_t parameters)
         {
             var returnedStatus = fastExportToDeviceCopy(Ptr, h_dst, width, pitch, height, parameters);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
@@ -387,7 +387,7 @@ namespace ZenreRio
         public bool Transform(uint width, uint height)
         {
             var returnedStatus = fastAffineTransform(Ptr, width, height);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
@@ -442,7 +442,7 @@ namespace ZenreRio
         public bool Select(uint srcBufferIndex)
         {
             var returnedStatus = fastMuxSelect(Ptr, srcBufferIndex);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
@@ -502,7 +502,7 @@ namespace ZenreRio
         public bool Copy(IntPtr h_src, uint width, uint height)
         {
             var returnedStatus = fastSDIImportFromHostCopy(Ptr, h_src, width, height);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
 
         /// <summary>
@@ -512,7 +512,7 @@ namespace ZenreRio
         public bool Copy(fastChannelDescription_t srcY, fastChannelDescription_t srcU, fastChannelDescription_t srcV)
         {
             var returnedStatus = fastSDIImportFromHostCopy3(Ptr, srcY, srcU, srcV);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
@@ -570,13 +570,13 @@ namespace ZenreRio
         public bool Copy(IntPtr h_src, uint width, uint height)
         {
             var returnedStatus = fastSDIImportFromDeviceCopy(Ptr, h_src, width, height);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
 
         public bool Copy(fastChannelDescription_t srcY, fastChannelDescription_t srcU, fastChannelDescription_t srcV)
         {
             var returnedStatus = fastSDIImportFromDeviceCopy3(Ptr, srcY, srcU, srcV);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
@@ -633,7 +633,7 @@ namespace ZenreRio
         public bool Copy(IntPtr h_dst, out uint width, out uint height)
         {
             var returnedStatus = fastSDIExportToHostCopy(Ptr, h_dst, out width, out height);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
         /// <summary>
         /// The ref keyword only changes the managed reference. The marshaller copies each
@@ -643,7 +643,7 @@ namespace ZenreRio
         public bool Copy(ref fastChannelDescription_t dstY, ref fastChannelDescription_t dstU, ref fastChannelDescription_t dstV)
         {
             var returnedStatus = fastSDIExportToHostCopy3(Ptr, dstY, dstU, dstV);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
@@ -693,7 +693,7 @@ namespace ZenreRio
         public bool Copy(IntPtr h_dst, out uint width, out uint height)
         {
             var returnedStatus = fastSDIExportToDeviceCopy(Ptr, h_dst, out width, out height);
-            return (returnedStatus == fastStatus_t.FAST_OK) ? true : false;
+            return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
 
