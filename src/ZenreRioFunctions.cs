@@ -326,9 +326,9 @@ namespace ZenreRio
             }
         }
 
-        public bool Copy(IntPtr h_dst, uint width, uint pitch, uint height, fastExportParameters_t parameters)
+        public bool Copy(IntPtr d_dst, uint width, uint pitch, uint height, fastExportParameters_t parameters)
         {
-            var returnedStatus = fastExportToDeviceCopy(Ptr, h_dst, width, pitch, height, parameters);
+            var returnedStatus = fastExportToDeviceCopy(Ptr, d_dst, width, pitch, height, parameters);
             return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
@@ -526,7 +526,7 @@ namespace ZenreRio
         protected static extern fastStatus_t fastSDIImportFromDeviceGetAllocatedGpuMemorySize(IntPtr handle, out uint requestedGpuSizeInBytes);
 
         [DllImport("zenrerio_sdk32.dll")]
-        protected static extern fastStatus_t fastSDIImportFromDeviceCopy(IntPtr handle, IntPtr h_src, uint width, uint height);
+        protected static extern fastStatus_t fastSDIImportFromDeviceCopy(IntPtr handle, IntPtr d_src, uint width, uint height);
 
         [DllImport("zenrerio_sdk32.dll")]
         protected static extern fastStatus_t fastSDIImportFromDeviceCopy3(IntPtr handle, [In, MarshalAs(UnmanagedType.LPStruct)] fastChannelDescription_t srcY, [In, MarshalAs(UnmanagedType.LPStruct)] fastChannelDescription_t srcU, [In, MarshalAs(UnmanagedType.LPStruct)] fastChannelDescription_t srcV);
@@ -567,9 +567,9 @@ namespace ZenreRio
             }
         }
 
-        public bool Copy(IntPtr h_src, uint width, uint height)
+        public bool Copy(IntPtr d_src, uint width, uint height)
         {
-            var returnedStatus = fastSDIImportFromDeviceCopy(Ptr, h_src, width, height);
+            var returnedStatus = fastSDIImportFromDeviceCopy(Ptr, d_src, width, height);
             return returnedStatus == fastStatus_t.FAST_OK;
         }
 
@@ -656,7 +656,7 @@ namespace ZenreRio
         protected static extern fastStatus_t fastSDIExportToDeviceGetAllocatedGpuMemorySize(IntPtr handle, out uint requestedGpuSizeInBytes);
 
         [DllImport("zenrerio_sdk32.dll")]
-        protected static extern fastStatus_t fastSDIExportToDeviceCopy(IntPtr handle, IntPtr h_dst, out uint width, out uint height);
+        protected static extern fastStatus_t fastSDIExportToDeviceCopy(IntPtr handle, IntPtr d_dst, out uint width, out uint height);
 
         [DllImport("zenrerio_sdk32.dll")]
         protected static extern fastStatus_t fastSDIExportToDeviceDestroy(IntPtr handle);
@@ -690,9 +690,9 @@ namespace ZenreRio
             }
         }
 
-        public bool Copy(IntPtr h_dst, out uint width, out uint height)
+        public bool Copy(IntPtr d_dst, out uint width, out uint height)
         {
-            var returnedStatus = fastSDIExportToDeviceCopy(Ptr, h_dst, out width, out height);
+            var returnedStatus = fastSDIExportToDeviceCopy(Ptr, d_dst, out width, out height);
             return returnedStatus == fastStatus_t.FAST_OK;
         }
     }
