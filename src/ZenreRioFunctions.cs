@@ -47,10 +47,10 @@ namespace ZenreRio
         FAST_I16 = 4,    // 16 bit integer grayscale image [0..65535]
         FAST_RGB8 = 5,    // 24 bit interleaved 8 bit channels (8.8.8) RGB image
         FAST_BGR8 = 6,    // 24 bit interleaved 8 bit channels (8.8.8) BGR image
-        FAST_RGB12 = 7,    // 24 bit interleaved 12 bit channels (12.12.12) RGB image
-        FAST_RGB16 = 8,    // 24 bit interleaved 16 bit channels (16.16.16) RGB image
+        FAST_RGB12 = 7,    // 48 bit interleaved 12 bit channels (12.12.12) RGB image
+        FAST_RGB16 = 8,    // 48 bit interleaved 16 bit channels (16.16.16) RGB image
         FAST_CrCbY8 = 9,    // interleaved 4:2:2 8 bit YCrCb image
-        FAST_YCbCr8 = 10    // interleaved 4:2:2 8 bit YCrCb image
+        FAST_YCbCr8 = 10    // interleaved 4:2:2 8 bit YCbCr image
     }
 
     public enum fastDebayerType_t
@@ -76,7 +76,7 @@ namespace ZenreRio
 
     public enum fastJpegFormat_t
     {
-        JPEG_Y          = 0,  // we have grayscale image. No chroma subsumpling
+        JPEG_Y          = 0,  // we have grayscale image. No chroma subsampling
         JPEG_444        = 1,  //4:4:4
         JPEG_422        = 2,  //4:2:2
         JPEG_420        = 3   //4:2:0
@@ -636,9 +636,9 @@ namespace ZenreRio
             return returnedStatus == fastStatus_t.FAST_OK;
         }
         /// <summary>
-        /// The ref keyword only changes the managed reference. The marshaller copies each
-        /// description in and back out because of [In, Out], so changes made by the library reach
-        /// the caller's value.
+        /// The descriptions go to the library by value: it writes each plane through the data
+        /// array at that description's pitch, but changes to the description fields themselves do
+        /// not reach the caller.
         /// </summary>
         public bool Copy(ref fastChannelDescription_t dstY, ref fastChannelDescription_t dstU, ref fastChannelDescription_t dstV)
         {
